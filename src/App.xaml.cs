@@ -1,0 +1,114 @@
+using System;
+using System.Windows;
+using System.Windows.Media.Animation;
+using Microsoft.Win32;
+using tray.Commands;
+using tray.Controls;
+using System.Runtime.InteropServices;                       //For AttachConsole
+
+namespace tray
+{
+    /// <summary>
+    /// APP Class Methods: defines methods to be called when the application is exiting
+    /// </summary>
+    public partial class App : Application
+    {
+        // using string to initialize logLevel, not Enum
+        public static string appLogLevel = "";
+        public static string appMtuValue = "1500";
+        
+        [DllImport("Kernel32.dll")]
+        public static extern bool AttachConsole(int processId);
+
+        protected override void OnExit(ExitEventArgs e)
+        {
+            ((MainWindow)Application.Current.MainWindow).tb.Icon.Dispose();
+        }
+
+        #region Start Functions
+ 
+        /// <summary>
+        /// OnStartup: defines methods to be called when the application starts
+        /// </summary>
+        /// <param name="e"></param>
+        protected override void OnStartup(StartupEventArgs e)
+        {
+            // Attaches to the parent process's console so Console output shows when launched from
+            // a shell; the false return on a normal launch is ignored.
+            AttachConsole(-1); // enable debug output when started from a console
+            Console.WriteLine("Start");
+            // Caps every WPF animation, including the balloon fades, at 15 frames per second
+            // unless a timeline sets its own rate.
+            Timeline.DesiredFrameRateProperty.OverrideMetadata(typeof(Timeline), new FrameworkPropertyMetadata { DefaultValue = 15 });
+            // Unhandled exceptions are logged as FATAL; the process still terminates afterwards.
+            AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(AppDomainUnhandledException);
+
+            // The logger starts first so the pipe server and IPC setup below can log.
+            TrayCommands.startLogger();
+            TrayPipeServer pipeServer = new TrayPipeServer();
+            // Registry settings are read before the server starts listening.
+            pipeServer.ReadAORegistry();
+            pipeServer.StartPipeServer();
+
+            TrayCommands.startTrayIpc();
+        }
+
+        /// <summary>
+        /// AppDomainUnhandledException: defines unhandled app exceptions to be logged
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+        private void AppDomainUnhandledException(object sender, UnhandledExceptionEventArgs e)
+        {
+            TrayCommands.trayLogger(TrayCommands.LOGLEVEL.FATAL, e.ExceptionObject.ToString());
+        }
+
+        private void SystemEvents_SessionSwitch(object sender, SessionSwitchEventArgs e)
+        {
+            switch (e.Reason)
+            {
+                // Locking cancels the token expiry task; unlocking restarts token refresh only if
+                // the user is still logged in.
+                case SessionSwitchReason.SessionLock:
+                    // cancel login polling
+                    TrayCommands.trayLogger(TrayCommands.LOGLEVEL.NOTICE, "User locked account. Stop config poll if running.");
+                    NCXAuth.ncxAuth?.expiryTaskToken?.Cancel();
+                    break;
+                case SessionSwitchReason.SessionUnlock:
+                    TrayCommands.trayLogger(TrayCommands.LOGLEVEL.NOTICE, "User unlocked account, check auth state.");
+                    if (NCXAuth.ncxAuth != null)
+                    {
+                        // A logged-out user gets the main window restored, activated and pointed
+                        // at the login page.
+                        if (NCXAuth.ncxAuth.userStatus == UserStatus.LOGGED_OUT)
+                        {
+                            TrayCommands.trayLogger(TrayCommands.LOGLEVEL.NOTICE, "User logged out, show login screen");
+                            MainWindow mainWindow = (MainWindow)Application.Current.MainWindow;
+                            mainWindow.Visibility = Visibility.Visible;
+                            mainWindow.WindowState = WindowState.Normal;
+                            mainWindow.Activate();
+                            mainWindow.frame.Source = new Uri("pack://application:,,,/Pages/LoginPage.xaml");
+                        } else if (NCXAuth.ncxAuth.userStatus == UserStatus.LOGGED_IN)
+                        {
+                            TrayCommands.trayLogger(TrayCommands.LOGLEVEL.NOTICE, "User logged in, start polling for tokens.");
+                            NCXAuth.ncxAuth.StartTokenRefreshTask();
+                        }
+                    }
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// Releases the tray icon when the application exits
+        /// </summary>
+        /// <param name="sender">Sending object</param>
+        /// <param name="e">Exit arguments</param>
+        private void Application_Exit(object sender, ExitEventArgs e)
+        {
+            MainWindow mainWindow = (MainWindow)Application.Current.MainWindow;
+            mainWindow.tb.Icon = null;
+            mainWindow.tb.Icon.Dispose();
+        }
+        #endregion
+    } // close Application
+} // close namespace
