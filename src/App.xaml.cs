@@ -51,6 +51,8 @@ namespace tray
             pipeServer.StartPipeServer();
 
             TrayCommands.startTrayIpc();
+
+            SystemEvents.SessionSwitch += SystemEvents_SessionSwitch;
         }
 
         /// <summary>
@@ -83,11 +85,7 @@ namespace tray
                         if (NCXAuth.ncxAuth.userStatus == UserStatus.LOGGED_OUT)
                         {
                             TrayCommands.trayLogger(TrayCommands.LOGLEVEL.NOTICE, "User logged out, show login screen");
-                            MainWindow mainWindow = (MainWindow)Application.Current.MainWindow;
-                            mainWindow.Visibility = Visibility.Visible;
-                            mainWindow.WindowState = WindowState.Normal;
-                            mainWindow.Activate();
-                            mainWindow.frame.Source = new Uri("pack://application:,,,/Pages/LoginPage.xaml");
+                            ShowLoginPage();
                         } else if (NCXAuth.ncxAuth.userStatus == UserStatus.LOGGED_IN)
                         {
                             TrayCommands.trayLogger(TrayCommands.LOGLEVEL.NOTICE, "User logged in, start polling for tokens.");
@@ -96,6 +94,18 @@ namespace tray
                     }
                     break;
             }
+        }
+
+        /// <summary>
+        /// Restores and activates the main window and points it at the login page.
+        /// </summary>
+        private void ShowLoginPage()
+        {
+            MainWindow mainWindow = (MainWindow)Application.Current.MainWindow;
+            mainWindow.Visibility = Visibility.Visible;
+            mainWindow.WindowState = WindowState.Normal;
+            mainWindow.Activate();
+            mainWindow.frame.Source = new Uri("pack://application:,,,/Pages/LoginPage.xaml");
         }
 
         /// <summary>
@@ -108,6 +118,44 @@ namespace tray
             MainWindow mainWindow = (MainWindow)Application.Current.MainWindow;
             mainWindow.tb.Icon = null;
             mainWindow.tb.Icon.Dispose();
+        }
+        #endregion
+
+        #region Tray Menu Events
+        private void LoginMenuItem_Click(object sender, RoutedEventArgs e)
+        {
+            ShowLoginPage();
+        }
+
+        private void LogoutMenuItem_Click(object sender, RoutedEventArgs e)
+        {
+            MainWindow mainWindow = (MainWindow)Application.Current.MainWindow;
+            NCXAuth.ncxAuth?.Logout();
+            mainWindow.ChangeMenu("logoutMenuItem", "loginMenuItem");
+            mainWindow.MenuLogoutChange();
+            mainWindow.tb.IconSource = mainWindow.trayIcon["yellowIcon"];
+            mainWindow.ShowPopup(tray.MainWindow.BalloonStatusEnum.LOGGED_OUT);
+        }
+
+        // The service's CONNECTED or DISCONNECTED through the pipe swaps the menu item.
+        private void ConnectMenuItem_Click(object sender, RoutedEventArgs e)
+        {
+            NCXAuth.ncxAuth?.Connect();
+        }
+
+        private void DisconnectMenuItem_Click(object sender, RoutedEventArgs e)
+        {
+            TrayCommands.disconnect(TrayCommands.trayWrapperPtr);
+        }
+
+        private void DiagnosticMenuItem_Click(object sender, RoutedEventArgs e)
+        {
+            new Diagnostics().Show();
+        }
+
+        private void AboutMenuItem_Click(object sender, RoutedEventArgs e)
+        {
+            new AboutWindow().Show();
         }
         #endregion
     } // close Application

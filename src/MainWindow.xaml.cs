@@ -1,4 +1,4 @@
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
@@ -219,7 +219,7 @@ namespace tray
                     break;
                 }
             }
-            tb.HideBalloonTip();
+            tb.ClearNotifications();
 
         }
         #endregion
