@@ -93,7 +93,7 @@ namespace tray.Commands
             }
             MainWindow.BalloonStatusEnum status = (MainWindow.BalloonStatusEnum)Enum.Parse(typeof(MainWindow.BalloonStatusEnum), parts[0]);
 
-            Application.Current.Dispatcher.Invoke(() =>
+            Application.Current.Dispatcher.BeginInvoke(new Action(() =>
             {
                 MainWindow wnd = (MainWindow)Application.Current.MainWindow;
                 switch (status)
@@ -111,7 +111,7 @@ namespace tray.Commands
                         break;
                 }
                 wnd.ShowPopup(status, message);
-            });
+            }));
         }
     }
 }
