@@ -23,6 +23,7 @@ namespace tray
         protected override void OnExit(ExitEventArgs e)
         {
             ((MainWindow)Application.Current.MainWindow).tb.Icon.Dispose();
+            base.OnExit(e);
         }
 
         #region Start Functions
@@ -116,8 +117,8 @@ namespace tray
         private void Application_Exit(object sender, ExitEventArgs e)
         {
             MainWindow mainWindow = (MainWindow)Application.Current.MainWindow;
-            mainWindow.tb.Icon = null;
             mainWindow.tb.Icon.Dispose();
+            mainWindow.tb.Icon = null;
         }
         #endregion
 

@@ -44,7 +44,7 @@ namespace tray.Pages
         public void DisplayError(string errorCode)
         {
             string messageBoxText = "There was an Error!";
-            string caption = "errorCode";
+            string caption = errorCode;
             MessageBoxButton button = MessageBoxButton.OK;
             MessageBoxImage icon = MessageBoxImage.Warning;
 

@@ -116,12 +116,16 @@ namespace tray.Pages
                 //web exceptions with responses
                 if (ex.Response != null)
                 {
-                    // Only 403 produces a message. Other HTTP errors clear the box and return
-                    // false silently.
+                    // 403 means the ID is unknown; any other HTTP error is logged with its status.
                     if ((ex.Response as HttpWebResponse).StatusCode == HttpStatusCode.Forbidden)
                     {
                         TrayCommands.trayLogger(TrayCommands.LOGLEVEL.ERROR, string.Format("Error: 403 the ZTNA ID: '{0}' was not found.",ztna_id));
                         this.DisplayError("The Zero Trust Network Identifier entered is invalid. Please check the entry and try again.");
+                    }
+                    else
+                    {
+                        TrayCommands.trayLogger(TrayCommands.LOGLEVEL.ERROR, string.Format("Error: {0} from AO service for ZTNA ID: '{1}'.", (int)(ex.Response as HttpWebResponse).StatusCode, ztna_id));
+                        this.DisplayError("Discovery services unreachable, please check your network connection and try again.");
                     }
                 }
                 else if(ex.Status == WebExceptionStatus.NameResolutionFailure || ex.Status == WebExceptionStatus.ConnectFailure)
