@@ -14,7 +14,7 @@ namespace tray.Controls
         /// Passed as the optional entropy to both Protect and Unprotect. Changing it makes every
         /// value already stored fail to unprotect.
         /// </summary>
-        private static readonly byte[] additionalOffset = new byte[] { 0x00, 0x00, 0x00, 0x00, 0x00 };
+        private static readonly byte[] additionalEntropy = new byte[] { 0x00, 0x00, 0x00, 0x00, 0x00 };
         private byte[] accessToken;
         private byte[] refreshToken;
         public string expires_in;
@@ -39,13 +39,13 @@ namespace tray.Controls
         {
             // CurrentUser scope means only the same Windows account can unprotect the bytes. ASCII
             // turns non-ASCII characters into '?', so token text must be ASCII to round-trip.
-            return ProtectedData.Protect(Encoding.ASCII.GetBytes(value), additionalOffset, DataProtectionScope.CurrentUser);
+            return ProtectedData.Protect(Encoding.ASCII.GetBytes(value), additionalEntropy, DataProtectionScope.CurrentUser);
         }
         private string Decrypt(byte[] encryptedToken)
         {
             // Throws CryptographicException if the bytes were altered or were protected by another
             // user or with other entropy.
-            byte[] outputBuffer = ProtectedData.Unprotect(encryptedToken, additionalOffset, DataProtectionScope.CurrentUser);
+            byte[] outputBuffer = ProtectedData.Unprotect(encryptedToken, additionalEntropy, DataProtectionScope.CurrentUser);
 
             return Encoding.ASCII.GetString(outputBuffer);
         }
