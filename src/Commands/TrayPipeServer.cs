@@ -4,7 +4,6 @@ using System.IO;
 using System.IO.Pipes;
 using System.Threading;
 using System.Windows;
-using System.Windows.Media;
 using static tray.Commands.TrayCommands;
 
 namespace tray.Commands
@@ -99,15 +98,15 @@ namespace tray.Commands
                 switch (status)
                 {
                     case MainWindow.BalloonStatusEnum.CONNECTED:
-                        wnd.tb.IconSource = (ImageSource)wnd.trayIcon["greenIcon"];
+                        wnd.tb.IconSource = wnd.trayIcon["greenIcon"];
                         wnd.ChangeMenu("connectMenuItem", "disconnectMenuItem");
                         break;
                     case MainWindow.BalloonStatusEnum.DISCONNECTED:
-                        wnd.tb.IconSource = (ImageSource)wnd.trayIcon["disconnected"];
+                        wnd.tb.IconSource = wnd.trayIcon["disconnected"];
                         wnd.ChangeMenu("disconnectMenuItem", "connectMenuItem");
                         break;
                     case MainWindow.BalloonStatusEnum.ERROR:
-                        wnd.tb.IconSource = (ImageSource)wnd.trayIcon["redIcon"];
+                        wnd.tb.IconSource = wnd.trayIcon["redIcon"];
                         break;
                 }
                 wnd.ShowPopup(status, message);

@@ -3,7 +3,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Interop;
-using System.Windows.Media;
 using tray.Commands;
 using tray.Controls;
 using static tray.Commands.TrayCommands;
@@ -59,7 +58,7 @@ namespace tray.Pages
         private async void Page_Initialized(object sender, EventArgs e)
         {
 
-            wnd.tb.IconSource = (ImageSource)wnd.trayIcon["hourGlassIcon"];
+            wnd.tb.IconSource = wnd.trayIcon["hourGlassIcon"];
 
             AuthenticationStatus status = await this.ncxAuth.StartAuthentication();
 
@@ -69,7 +68,7 @@ namespace tray.Pages
 
                     // change the tray app menu items to 'reflect' successful login state.
                     wnd.ChangeMenu("loginMenuItem", "logoutMenuItem");
-                    wnd.tb.IconSource = (ImageSource)wnd.trayIcon["hourGlassIcon"]; 
+                    wnd.tb.IconSource = wnd.trayIcon["hourGlassIcon"]; 
                     // The connect item is switched only if the resource lookup finds it; otherwise
                     // only the login/logout swap is applied.
                     if (this.TryFindResource("connectMenuItem") is MenuItem connectItem)
@@ -86,7 +85,7 @@ namespace tray.Pages
 
                 case AuthenticationStatus.FAILED:
 
-                    wnd.tb.IconSource = (ImageSource)wnd.trayIcon["redIcon"]; //switch icon to 'none'
+                    wnd.tb.IconSource = wnd.trayIcon["redIcon"]; //switch icon to 'none'
                    
                     wnd.Visibility = Visibility.Hidden; //hide the login window
                     wnd.ShowPopup(MainWindow.BalloonStatusEnum.FAILED,"Authentication failed!");
@@ -96,7 +95,7 @@ namespace tray.Pages
 
                 case AuthenticationStatus.CANCELLED:
 
-                    wnd.tb.IconSource = (ImageSource)wnd.trayIcon["redIcon"]; //switch icon to 'none'
+                    wnd.tb.IconSource = wnd.trayIcon["redIcon"]; //switch icon to 'none'
                     
                     wnd.Visibility = Visibility.Hidden; //hide the login window
                     wnd.ShowPopup(MainWindow.BalloonStatusEnum.CANCELED,"Authentication Cancelled.");
@@ -106,7 +105,7 @@ namespace tray.Pages
 
                 case AuthenticationStatus.ERROR:
 
-                    wnd.tb.IconSource = (ImageSource)wnd.trayIcon["redIcon"]; //switch icon to 'none'
+                    wnd.tb.IconSource = wnd.trayIcon["redIcon"]; //switch icon to 'none'
                     wnd.frame.Navigate(new Uri("pack://application:,,,/Pages/LoginPage.xaml", UriKind.Absolute));
                     wnd.Visibility = Visibility.Visible; //show the login window
 

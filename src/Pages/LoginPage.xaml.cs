@@ -30,7 +30,7 @@ namespace tray.Pages
 
         private void Login_Click(object sender, RoutedEventArgs e)
         {
-            string ztniId = this.ztniTextBox.Text.ToString();
+            string ztniId = this.ztniTextBox.Text;
 
             // Allows only letters, digits, '_' and '-', so the ID goes into the URL path
             // unescaped. "my-net_1" passes and "my.net" fails. '*' also matches an empty string,
