@@ -35,8 +35,8 @@ namespace tray.Pages
             // Allows only letters, digits, '_' and '-', so the ID goes into the URL path
             // unescaped. "my-net_1" passes and "my.net" fails. '*' also matches an empty string,
             // which the check below rejects.
-            Regex btZTNaRegEx = new Regex(@"^[a-zA-Z0-9_-]*$");
-            bool result = btZTNaRegEx.IsMatch(ztniId);
+            Regex ztniIdRegEx = new Regex(@"^[a-zA-Z0-9_-]*$");
+            bool result = ztniIdRegEx.IsMatch(ztniId);
             
             // The lower-cased form is used for the lookup and stored as ztni_id.
             ztniId = ztniId.ToLower();
